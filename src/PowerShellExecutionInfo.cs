@@ -69,6 +69,8 @@ public class PowerShellExecutionInfo
 
     private static string GetPathFromEvent(EventRecord eventInstance)
     {
-        return "N/A";
+        // A 4104 event carries the script path as its fifth data item; "N/A" where there is none.
+        var path = eventInstance.Properties.Count > 4 ? eventInstance.Properties[4].Value as string : null;
+        return string.IsNullOrEmpty(path) ? "N/A" : path;
     }
 }
