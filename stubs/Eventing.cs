@@ -41,6 +41,7 @@ namespace System.Diagnostics.Eventing.Reader
         {
             this.eventElement = eventElement;
             system = eventElement.Element("System");
+            Properties = eventElement.Elements("EventData").Elements("Data").Select(data => new EventProperty { Value = data.Value }).ToList();
         }
 
         public int Id => (int)system.Element("EventID");
@@ -57,7 +58,7 @@ namespace System.Diagnostics.Eventing.Reader
             }
         }
 
-        public IList<EventProperty> Properties => eventElement.Elements("EventData").Elements("Data").Select(data => new EventProperty { Value = data.Value }).ToList();
+        public IList<EventProperty> Properties { get; }
 
         public string FormatDescription()
         {
