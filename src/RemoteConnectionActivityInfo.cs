@@ -21,22 +21,24 @@ public class RemoteConnectionActivityInfo
         {
             // Reading the Security log can throw SecurityException without sufficient rights; only
             // that exception is caught here.
-            EventLog eventLog = new EventLog("Security");
-            foreach (EventLogEntry entry in eventLog.Entries)
+            using (EventLog eventLog = new EventLog("Security"))
             {
-                // Every successful logon, local or remote, is kept; no filter on logon type is
-                // applied.
-                if (entry.InstanceId == 4624) // Successful logon event
+                foreach (EventLogEntry entry in eventLog.Entries)
                 {
-                    var activity = new RemoteConnectionActivityInfo
+                    // Every successful logon, local or remote, is kept; no filter on logon type is
+                    // applied.
+                    if (entry.InstanceId == 4624) // Successful logon event
                     {
-                        User = GetUserName(entry.ReplacementStrings),
-                        Domain = GetDomainName(entry.ReplacementStrings),
-                        DateTime = entry.TimeGenerated,
-                        IP = GetIpAddress(entry.ReplacementStrings),
-                        Service = GetServiceName(entry.ReplacementStrings)
-                    };
-                    activities.Add(activity);
+                        var activity = new RemoteConnectionActivityInfo
+                        {
+                            User = GetUserName(entry.ReplacementStrings),
+                            Domain = GetDomainName(entry.ReplacementStrings),
+                            DateTime = entry.TimeGenerated,
+                            IP = GetIpAddress(entry.ReplacementStrings),
+                            Service = GetServiceName(entry.ReplacementStrings)
+                        };
+                        activities.Add(activity);
+                    }
                 }
             }
         }
@@ -74,8 +76,9 @@ public class RemoteConnectionActivityInfo
         return eventData.Length > 18 ? eventData[18] : "Unknown";
     }
 
+    // The TransmittedServices field of the event.
     private static string GetServiceName(string[] eventData)
     {
-        return eventData.Length > 2 ? eventData[2] : "Unknown";
+        return eventData.Length > 13 ? eventData[13] : "Unknown";
     }
 }

@@ -154,9 +154,9 @@ public class InventoryTests : SampleStoreTests
         var activities = RemoteConnectionActivityInfo.GetRemoteConnectionActivities();
 
         Assert.Equal(3, activities.Count);
-        Assert.Equal(new[] { "alice", "WIN10", "198.51.100.7", "WORKGROUP" }, new[] { activities[0].User, activities[0].Domain, activities[0].IP, activities[0].Service });
-        Assert.Equal(new[] { "Administrator", "CORP", "198.51.100.23" }, new[] { activities[1].User, activities[1].Domain, activities[1].IP });
-        Assert.Equal(new[] { "Unknown", "Unknown", "Unknown", "WORKGROUP" }, new[] { activities[2].User, activities[2].Domain, activities[2].IP, activities[2].Service });
+        Assert.Equal(new[] { "alice", "WIN10", "198.51.100.7", "-" }, new[] { activities[0].User, activities[0].Domain, activities[0].IP, activities[0].Service });
+        Assert.Equal(new[] { "Administrator", "CORP", "198.51.100.23", "-" }, new[] { activities[1].User, activities[1].Domain, activities[1].IP, activities[1].Service });
+        Assert.Equal(new[] { "Unknown", "Unknown", "Unknown", "Unknown" }, new[] { activities[2].User, activities[2].Domain, activities[2].IP, activities[2].Service });
     }
 
     [Fact]
