@@ -30,6 +30,7 @@ public class PowerShellExecutionInfo
                 // Each blocking ReadEvent runs on the thread pool; the loop ends when it returns
                 // null at the end of the log.
                 while ((eventInstance = await Task.Run(() => reader.ReadEvent())) != null)
+                using (eventInstance)
                 {
                     var execution = new PowerShellExecutionInfo
                     {

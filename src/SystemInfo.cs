@@ -48,12 +48,15 @@ public class SystemInfo
         try
         {
             string queryString = "SELECT * FROM Win32_UserAccount WHERE LocalAccount = TRUE";
-            var searcher = new ManagementObjectSearcher(queryString);
-            // Throws if an account has no Name, since ToString is called without a null check;
-            // only ManagementException is turned into a single error entry.
-            return searcher.Get().Cast<ManagementObject>()
-                           .Select(mo => mo["Name"].ToString())
-                           .ToArray();
+            using (var searcher = new ManagementObjectSearcher(queryString))
+            using (var users = searcher.Get())
+            {
+                // Throws if an account has no Name, since ToString is called without a null check;
+                // only ManagementException is turned into a single error entry.
+                return users.Cast<ManagementObject>()
+                            .Select(mo => mo["Name"].ToString())
+                            .ToArray();
+            }
         }
         catch (ManagementException ex)
         {
@@ -73,15 +76,17 @@ public class SystemInfo
         try
         {
             string queryString = "SELECT * FROM Win32_QuickFixEngineering WHERE Description = 'Security Update'";
-            var searcher = new ManagementObjectSearcher(queryString);
-            // "Installed" means at least one security update is listed; the ordering does not
-            // change that result.
-            var latestUpdate = searcher.Get()
-                                        .Cast<ManagementObject>()
-                                        .OrderByDescending(mo => mo["InstalledOn"])
-                                        .FirstOrDefault();
+            using (var searcher = new ManagementObjectSearcher(queryString))
+            using (var updates = searcher.Get())
+            {
+                // "Installed" means at least one security update is listed; the ordering does not
+                // change that result.
+                var latestUpdate = updates.Cast<ManagementObject>()
+                                          .OrderByDescending(mo => mo["InstalledOn"])
+                                          .FirstOrDefault();
 
-            return latestUpdate != null ? "Installed" : "Not Installed";
+                return latestUpdate != null ? "Installed" : "Not Installed";
+            }
         }
         catch (ManagementException ex)
         {
@@ -97,9 +102,12 @@ public class SystemInfo
             // This counts installed security updates, so the value reflects updates present, not
             // missing ones; -1 signals a WMI error.
             string queryString = "SELECT * FROM Win32_QuickFixEngineering WHERE Description = 'Security Update'";
-            var searcher = new ManagementObjectSearcher(queryString);
-            var securityUpdates = searcher.Get().Cast<ManagementObject>();
-            return securityUpdates.Count();
+            using (var searcher = new ManagementObjectSearcher(queryString))
+            using (var updates = searcher.Get())
+            {
+                var securityUpdates = updates.Cast<ManagementObject>();
+                return securityUpdates.Count();
+            }
         }
         catch (ManagementException)
         {
@@ -139,18 +147,19 @@ public class SystemInfo
         {
             // Query to retrieve the operating system name
             string query = "SELECT Caption FROM Win32_OperatingSystem";
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher(query);
-            ManagementObjectCollection collection = searcher.Get();
-
-            // The first instance is returned; Win32_OperatingSystem normally yields one.
-            foreach (ManagementObject obj in collection)
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(query))
+            using (ManagementObjectCollection collection = searcher.Get())
             {
-                // Extract and return the operating system caption
-                return obj["Caption"].ToString();
-            }
+                // The first instance is returned; Win32_OperatingSystem normally yields one.
+                foreach (ManagementObject obj in collection)
+                {
+                    // Extract and return the operating system caption
+                    return obj["Caption"].ToString();
+                }
 
-            // If no operating system name found
-            return "Unknown";
+                // If no operating system name found
+                return "Unknown";
+            }
         }
         catch (ManagementException ex)
         {
@@ -164,17 +173,18 @@ public class SystemInfo
         {
             // Query to retrieve the operating system version
             string query = "SELECT Version FROM Win32_OperatingSystem";
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher(query);
-            ManagementObjectCollection collection = searcher.Get();
-
-            foreach (ManagementObject obj in collection)
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(query))
+            using (ManagementObjectCollection collection = searcher.Get())
             {
-                // Extract and return the operating system version
-                return obj["Version"].ToString();
-            }
+                foreach (ManagementObject obj in collection)
+                {
+                    // Extract and return the operating system version
+                    return obj["Version"].ToString();
+                }
 
-            // If no operating system version found
-            return "Unknown";
+                // If no operating system version found
+                return "Unknown";
+            }
         }
         catch (ManagementException ex)
         {
@@ -188,17 +198,19 @@ public class SystemInfo
         {
             // Read the registry key to get the default browser executable path
             string browserPath = string.Empty;
-            RegistryKey regKey = Registry.ClassesRoot.OpenSubKey("HTTP\\shell\\open\\command", false);
-            if (regKey != null)
+            using (RegistryKey regKey = Registry.ClassesRoot.OpenSubKey("HTTP\\shell\\open\\command", false))
             {
-                // Throws if the key has no default value, caught below as an error string. The
-                // value is lowercased and unquoted, e.g. "c:\app\b.exe" -1 -- "%1" becomes
-                // c:\app\b.exe -1 -- %1.
-                browserPath = regKey.GetValue(null).ToString().ToLower().Replace("\"", "");
-                if (!browserPath.EndsWith("exe"))
+                if (regKey != null)
                 {
-                    // Get only the exe path
-                    browserPath = browserPath.Substring(0, browserPath.LastIndexOf(".exe") + 4);
+                    // Throws if the key has no default value, caught below as an error string. The
+                    // value is lowercased and unquoted, e.g. "c:\app\b.exe" -1 -- "%1" becomes
+                    // c:\app\b.exe -1 -- %1.
+                    browserPath = regKey.GetValue(null).ToString().ToLower().Replace("\"", "");
+                    if (!browserPath.EndsWith("exe"))
+                    {
+                        // Get only the exe path
+                        browserPath = browserPath.Substring(0, browserPath.LastIndexOf(".exe") + 4);
+                    }
                 }
             }
             // Empty string when the key does not exist.

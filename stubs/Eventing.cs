@@ -32,7 +32,7 @@ namespace System.Diagnostics.Eventing.Reader
         public object Value { get; set; }
     }
 
-    public class EventRecord
+    public class EventRecord : IDisposable
     {
         private readonly XElement system;
         private readonly XElement eventElement;
@@ -63,6 +63,10 @@ namespace System.Diagnostics.Eventing.Reader
         public string FormatDescription()
         {
             return (string)eventElement.Element("RenderingInfo")?.Element("Message");
+        }
+
+        public void Dispose()
+        {
         }
     }
 
